@@ -1,0 +1,66 @@
+using System;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using Xunit;
+
+public class ProgramTests
+{
+    // Three profile points: 3 rings of 20 points, 2 bands of 40 triangles.
+    private const string Profile = "a b 3 1 0 2 1 1 2";
+
+    // Starts the built program on the profile, as a user does, and ends it once the mesh file is whole.
+    private static (string console, string[] mesh) Run()
+    {
+        string dir = Directory.CreateTempSubdirectory().FullName;
+        string input = Path.Combine(dir, "profile.txt");
+        File.WriteAllText(input, Profile + "\n");
+        string exe = typeof(ProgramTests).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>()
+            .Single(a => a.Key == "ProgramExe").Value;
+
+        var start = new ProcessStartInfo("mono", new[] { exe, input }) { RedirectStandardOutput = true };
+        start.Environment["LC_ALL"] = "C";
+        using var process = Process.Start(start);
+        var console = process.StandardOutput.ReadToEndAsync();
+        string output = input + "_out.txt";
+        string[] mesh = null;
+        for (int wait = 0; wait < 600 && mesh == null; wait++)
+        {
+            Thread.Sleep(100);
+            string text = File.Exists(output) ? File.ReadAllText(output) : "";
+            if (text.EndsWith("\n") && text.Split('\n').Length == 1 + 1 + 80 + 1 + 60)
+                mesh = text.Split('\n');
+        }
+        process.Kill(true);
+        process.WaitForExit();
+        Directory.Delete(dir, true);
+        Assert.NotNull(mesh);
+        return (console.Result, mesh);
+    }
+
+    private static int[] Numbers(string line) => line.Split(' ').Select(int.Parse).ToArray();
+
+    [Fact]
+    public void TurnsTheProfileIntoAMeshAndSavesIt()
+    {
+        var (console, mesh) = Run();
+
+        Assert.Contains("0[1; 0]", console);
+        Assert.Contains("1[2; 1]", console);
+        Assert.Contains("2[1; 2]", console);
+        Assert.Equal("80", mesh[0]);
+        Assert.Equal("60", mesh[81]);
+
+        float[] point = mesh[82 + 22].Split(' ').Select(v => float.Parse(v, CultureInfo.InvariantCulture)).ToArray();
+        double angle = 36 * Math.PI / 180;
+        Assert.Equal(2 * Math.Sin(angle), point[0], 4);
+        Assert.Equal(1, point[1], 4);
+        Assert.Equal(2 * Math.Cos(angle), point[2], 4);
+
+        Assert.Equal(new[] { 19, 0, 39 }, Numbers(mesh[1 + 38])[3..]);
+        Assert.Equal(new[] { 39, 0, 20 }, Numbers(mesh[1 + 39])[3..]);
+    }
+}
