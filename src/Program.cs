@@ -311,21 +311,21 @@ namespace ZPG_2_Rotacni_teleso
             int n1, n2, n3;
 
             //Set neighbour for legs
-            //Keep in mind triangles and neighbour's id can be up to (NOT) or -1
+            //Keep in mind triangles and neighbour's id can be up to (NOT - 1) or -1
             for (int i = 0; i < NOT; i++)
             {
                 // Even triangles are the first of each quad pair and odd ones the second. In both
                 // cases -1 marks a neighbour that is out of range.
                 if (i % 2 == 0)
                 {
-                    n1 = i + NOTIR + 1;
+                    n1 = i - (NOTIR - 1);
                     if (n1 > NOT ||  n1 < 0)
                         n1 = -1;
 
                     n2 = i + 1;
-                    // Adding NOTIR before the modulo keeps the result non-negative for i = 0,
-                    // where it gives NOTIR - 1 = 39.
-                    n3 = (i + NOTIR - 1) % (NOTIR);
+                    // The side neighbour wraps within the triangle's own band: for i = 0 it is
+                    // NOTIR - 1 = 39.
+                    n3 = i - i % NOTIR + (i + NOTIR - 1) % (NOTIR);
 
                     triangles[i, 0, 0] = n1;  //Save neighbour info
                     triangles[i, 0, 1] = n2;
@@ -333,9 +333,9 @@ namespace ZPG_2_Rotacni_teleso
                 }
                 else
                 {
-                    n1 = (i + 1) % (NOTIR);
-                    n2 = (i - (NOTIR + 1));
-                    if (n2 < 0 || n2 > NOT)
+                    n1 = i - i % NOTIR + (i + 1) % (NOTIR);
+                    n2 = (i + (NOTIR - 1));
+                    if (n2 < 0 || n2 >= NOT)
                         n2 = -1;
                     n3 = i - 1;
 

@@ -63,4 +63,20 @@ public class ProgramTests
         Assert.Equal(new[] { 19, 0, 39 }, Numbers(mesh[1 + 38])[3..]);
         Assert.Equal(new[] { 39, 0, 20 }, Numbers(mesh[1 + 39])[3..]);
     }
+
+    [Fact]
+    public void NeighbourIdsAreTheTrianglesSharingAnEdge()
+    {
+        var (_, mesh) = Run();
+        int[][] triangles = mesh.Skip(1).Take(80).Select(Numbers).ToArray();
+
+        for (int i = 0; i < 80; i++)
+        {
+            int[] sharing = Enumerable.Range(0, 80)
+                .Where(j => j != i && triangles[j][3..].Intersect(triangles[i][3..]).Count() == 2).ToArray();
+            int[] ids = triangles[i][..3];
+            Assert.Equal(sharing.OrderBy(j => j), ids.Where(id => id != -1).OrderBy(j => j));
+            Assert.Equal(3 - sharing.Length, ids.Count(id => id == -1));
+        }
+    }
 }
