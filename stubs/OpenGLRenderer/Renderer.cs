@@ -45,7 +45,6 @@ namespace OpenGLRenderer
         public Renderer()
         {
             form.Paint += Draw;
-            form.Resize += (s, e) => form.Invalidate();
             form.FormClosed += (s, e) => IsAlive = false;
             form.Show();
             Application.DoEvents();
