@@ -30,6 +30,7 @@ public class ProgramTests
         for (int wait = 0; wait < 600 && mesh == null; wait++)
         {
             Thread.Sleep(100);
+            if (process.HasExited) break;
             string text = File.Exists(output) ? File.ReadAllText(output) : "";
             if (text.EndsWith("\n") && text.Split('\n').Length == 1 + 1 + 80 + 1 + 60)
                 mesh = text.Split('\n');
