@@ -32,8 +32,9 @@ public class ProgramTests
             Thread.Sleep(100);
             if (process.HasExited) break;
             string text = File.Exists(output) ? File.ReadAllText(output) : "";
-            if (text.EndsWith("\n") && text.Split('\n').Length == 1 + 1 + 80 + 1 + 60)
-                mesh = text.Split('\n');
+            string[] lines = text.Split('\n');
+            if (text.EndsWith("\n") && lines.Length == 1 + 1 + 80 + 1 + 60)
+                mesh = lines;
         }
         process.Kill(true);
         process.WaitForExit();
