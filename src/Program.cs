@@ -29,15 +29,14 @@ namespace ZPG_2_Rotacni_teleso
         {
             OpenGLRenderer.Renderer window = new OpenGLRenderer.Renderer();
 
-            // With no arguments, NOT stays 0 and the window opens with nothing drawn.
+            // With no arguments, or an input file that can't be read, NOT stays 0 and the window
+            // opens with nothing drawn.
             if (args.Length == 0)
             {
                 MessageBox.Show("No input arguments.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
-            else
+            else if (LoadPoints(args[0]))
             {   
-                LoadPoints(args[0]);
-
                 NOAP = NOP * NOPOC;
                 // Each band between two neighbouring profile points gives NOPOC quads, each split
                 // into two triangles. For NOP = 5: 2 * 20 * 4 = 160 triangles over NOAP = 100
@@ -76,17 +75,17 @@ namespace ZPG_2_Rotacni_teleso
                     point3 = triangles[i, 1, 2];
 
                     // The first two coordinates are swapped when drawing, so the profile height is
-                    // drawn along x. The normal is passed unswapped.
+                    // drawn along x. The normal's first two are swapped the same way.
                     window.AddTriangle(new Float3((float)points[point1, 1], (float)points[point1, 0], (float)points[point1, 2]),
                                        new Float3((float)points[point2, 1], (float)points[point2, 0], (float)points[point2, 2]),
-                        new Float3((float)points[point3, 1], (float)points[point3, 0], (float)points[point3, 2]), new Float3((float)vectors[i, 0], (float)vectors[i, 1], (float)vectors[i, 2]));
+                        new Float3((float)points[point3, 1], (float)points[point3, 0], (float)points[point3, 2]), new Float3((float)vectors[i, 1], (float)vectors[i, 0], (float)vectors[i, 2]));
                 }
 
                 window.Render();
             }
         }//main
 
-        public static void LoadPoints(string inputFile)
+        public static bool LoadPoints(string inputFile)
         {
             try
             {
@@ -96,6 +95,7 @@ namespace ZPG_2_Rotacni_teleso
                 // Only the first line is read. Field 2 holds the point count, and pairs of numbers
                 // follow from field 3, split on single spaces.
                 line = file.ReadLine();
+                file.Close(); //zavřeni souboru
                 //Split data into array
                 string[] data = Regex.Split(line, @" ");
 
@@ -116,13 +116,13 @@ namespace ZPG_2_Rotacni_teleso
                     t += 2;
                 }
 
-                file.Close(); //zavřeni souboru
+                return true;
             }
             catch (Exception e)
             {
-                // The error is only shown, not rethrown, so Main goes on with whatever NOP and
-                // loadPoints hold.
+                // The error is shown, and false tells Main not to build from what was read.
                 MessageBox.Show("Exception (" + e.Source + "): " + e.Message + "\n" + e.ToString(), "Can not read input file", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return false;
             }
         }//Load points
 

@@ -12,18 +12,30 @@ public class ProgramTests
     // Three profile points: 3 rings of 20 points, 2 bands of 40 triangles.
     private const string Profile = "a b 3 1 0 2 1 1 2";
 
-    // Starts the built program on the profile, as a user does, and ends it once the mesh file is whole.
-    private static (string console, string[] mesh) Run()
+    // Starts the built program on a profile file, as a user does.
+    private static Process Start(string profile, out string input)
     {
-        string dir = Directory.CreateTempSubdirectory().FullName;
-        string input = Path.Combine(dir, "profile.txt");
-        File.WriteAllText(input, Profile + "\n");
+        input = Path.Combine(Directory.CreateTempSubdirectory().FullName, "profile.txt");
+        File.WriteAllText(input, profile + "\n");
         string exe = typeof(ProgramTests).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>()
             .Single(a => a.Key == "ProgramExe").Value;
 
         var start = new ProcessStartInfo("mono", new[] { exe, input }) { RedirectStandardOutput = true };
         start.Environment["LC_ALL"] = "C";
-        using var process = Process.Start(start);
+        return Process.Start(start);
+    }
+
+    private static void Stop(Process process, string input)
+    {
+        process.Kill(true);
+        process.WaitForExit();
+        Directory.Delete(Path.GetDirectoryName(input), true);
+    }
+
+    // Runs the program on Profile and ends it once the mesh file is whole.
+    private static (string console, string[] mesh) Run()
+    {
+        using var process = Start(Profile, out string input);
         var console = process.StandardOutput.ReadToEndAsync();
         string output = input + "_out.txt";
         string[] mesh = null;
@@ -36,11 +48,25 @@ public class ProgramTests
             if (text.EndsWith("\n") && lines.Length == 1 + 1 + 80 + 1 + 60)
                 mesh = lines;
         }
-        process.Kill(true);
-        process.WaitForExit();
-        Directory.Delete(dir, true);
+        Stop(process, input);
         Assert.NotNull(mesh);
         return (console.Result, mesh);
+    }
+
+    // Acts on the program's windows as a user does. A window that closes while xdotool looks
+    // through them fails the call, so it is tried again, for up to 30 seconds.
+    private static string Xdotool(params string[] args)
+    {
+        var watch = Stopwatch.StartNew();
+        while (true)
+        {
+            using var process = Process.Start(new ProcessStartInfo("timeout", new[] { "30", "xdotool" }.Concat(args))
+                { RedirectStandardOutput = true, RedirectStandardError = true });
+            string output = process.StandardOutput.ReadToEnd();
+            process.WaitForExit();
+            if (process.ExitCode == 0 || watch.Elapsed.TotalSeconds > 30)
+                return output.Trim();
+        }
     }
 
     private static int[] Numbers(string line) => line.Split(' ').Select(int.Parse).ToArray();
@@ -80,5 +106,19 @@ public class ProgramTests
             Assert.Equal(sharing.OrderBy(j => j), ids.Where(id => id != -1).OrderBy(j => j));
             Assert.Equal(3 - sharing.Length, ids.Count(id => id == -1));
         }
+    }
+
+    [Fact]
+    public void AProfileThatCannotBeReadIsReportedAndNothingIsBuilt()
+    {
+        // The count says three points, but only two pairs follow.
+        using var process = Start("a b 3 1 0 2 1", out string input);
+        Xdotool("search", "--sync", "--name", "Can not read input file", "key", "--window", "%1", "Return");
+        string title = Xdotool("search", "--sync", "--name", "OpenGLRenderer - ", "getwindowname", "%1");
+        bool saved = File.Exists(input + "_out.txt");
+        Stop(process, input);
+
+        Assert.Equal("OpenGLRenderer - 0 triangles", title);
+        Assert.False(saved);
     }
 }
