@@ -76,9 +76,9 @@ namespace ZPG_2_Rotacni_teleso
 
                     // The first two coordinates are swapped when drawing, so the profile height is
                     // drawn along x. The normal's first two are swapped the same way.
-                    window.AddTriangle(new Float3((float)points[point1, 1], (float)points[point1, 0], (float)points[point1, 2]),
-                                       new Float3((float)points[point2, 1], (float)points[point2, 0], (float)points[point2, 2]),
-                        new Float3((float)points[point3, 1], (float)points[point3, 0], (float)points[point3, 2]), new Float3((float)vectors[i, 1], (float)vectors[i, 0], (float)vectors[i, 2]));
+                    window.AddTriangle(new Float3(points[point1, 1], points[point1, 0], points[point1, 2]),
+                                       new Float3(points[point2, 1], points[point2, 0], points[point2, 2]),
+                        new Float3(points[point3, 1], points[point3, 0], points[point3, 2]), new Float3(vectors[i, 1], vectors[i, 0], vectors[i, 2]));
                 }
 
                 window.Render();
