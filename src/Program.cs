@@ -378,13 +378,13 @@ namespace ZPG_2_Rotacni_teleso
             // The end index is wrapped into the point range before it is read.
             pointB %= NOAP;
 
-            float[] normalVector = new float[3];
+            float[] vector = new float[3];
             // The result is pointA minus pointB, the vector pointing from pointB to pointA.
-            normalVector[0] = points[pointA, 0] - points[pointB, 0];
-            normalVector[1] = points[pointA, 1] - points[pointB, 1];
-            normalVector[2] = points[pointA, 2] - points[pointB, 2];
+            vector[0] = points[pointA, 0] - points[pointB, 0];
+            vector[1] = points[pointA, 1] - points[pointB, 1];
+            vector[2] = points[pointA, 2] - points[pointB, 2];
 
-            return normalVector;
+            return vector;
         }
 
         public static void SaveOutput(String inname)
